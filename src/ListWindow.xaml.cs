@@ -33,6 +33,7 @@ namespace DRABEVIK
         public ListWindow(MainWindow mainWindow)
         {
             InitializeComponent();
+            backWindow = mainWindow;
             Console.WriteLine("99999");
         }
 

@@ -143,6 +143,7 @@ namespace DRABEVIK
             // visible.
             if (playStatus == true)
             {
+                mediaElement1.Play();
                 playBtn.Content = "暂停";
                 playStatus = false;
                 playBtn.Visibility = Visibility.Hidden;
@@ -154,6 +155,7 @@ namespace DRABEVIK
         {
             if (playStatus == false)
             {
+                mediaElement1.Pause();
                 playBtn.Content = "播放";
                 playStatus = true;
                 playBtn.Visibility = Visibility.Visible;
