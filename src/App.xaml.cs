@@ -15,8 +15,9 @@ namespace DRABEVIK
 
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            // Every unhandled UI-thread exception is marked handled so the application keeps
-            // running. Exceptions on worker threads never reach this event.
+            // Every unhandled UI-thread exception is shown, then marked handled so the application
+            // keeps running. Exceptions on worker threads never reach this event.
+            MessageBox.Show(e.Exception.Message);
             e.Handled = true;
         }
     }

@@ -27,7 +27,7 @@ namespace DRABEVIK
         public ObservableCollection<ModelFile> CollectionModelFile = new ObservableCollection<ModelFile>();
         public ObservableCollection<FileList> usersss = new ObservableCollection<FileList>();
 
-        private MainWindow backWindow = new MainWindow();
+        private MainWindow backWindow;
 
 
         public ListWindow(MainWindow mainWindow)

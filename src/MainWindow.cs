@@ -171,6 +171,11 @@ namespace DRABEVIK
         {
             // This function fires on the UI thread so it's safe to edit
             // the UI control directly, no funny business with Control.Invoke :)
+            if (e.Error != null)
+            {
+                MessageBox.Show("Audio conversion failed: " + e.Error.Message);
+                return;
+            }
             Hide();
             STTWindow sTTWindow = new STTWindow(this);
             sTTWindow.Show();

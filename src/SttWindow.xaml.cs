@@ -21,7 +21,7 @@ namespace DRABEVIK
     /// </summary>
     public partial class STTWindow : Window
     {
-        private MainWindow backWindow = new MainWindow();
+        private MainWindow backWindow;
         private string[] recogFile;
         BackgroundWorker backworker = new BackgroundWorker();
         private BaiduParam baiduapi = new BaiduParam();
@@ -33,16 +33,16 @@ namespace DRABEVIK
         /// </summary>
         private bool playStatus = true;
         //true为可切段识别，false为待转写结果完成
-        bool canRecognition = false;
+        volatile bool canRecognition = false;
         //recogFile索引，识别文件索引
-        int i = 0;
+        volatile int i = 0;
         //切段文件以及RichTextBox显示是否显示到同一段文件
-        int j = 0;
+        volatile int j = 0;
         /// <summary>
         /// Set by PostFile once every segment is handled. ShowRichTextBox takes it as the signal to
         /// stop without appending.
         /// </summary>
-        bool endStatus = false;
+        volatile bool endStatus = false;
 
         Thread postThread = null;
         Thread showThread = null;
@@ -110,15 +110,15 @@ namespace DRABEVIK
             timeCount = mediaElement.NaturalDuration.TimeSpan.TotalSeconds;
             // For 3725.4 s: 1 hour, then 3725 / 60 = 62 minutes reduced to 2, and 5.4 s shown as
             // 05, giving 01:02:05.
-            totalTimeLabel.Content = string.Format("{0:00}:{1:00}:{2:00}", (int)timeCount / 3600, (int)timeCount / 60 < 60 ? (int)timeCount / 60 : (int)(timeCount / 60 % 60), (timeCount % 60));
+            totalTimeLabel.Content = string.Format("{0:00}:{1:00}:{2:00}", (int)timeCount / 3600, (int)timeCount / 60 < 60 ? (int)timeCount / 60 : (int)(timeCount / 60 % 60), (int)timeCount % 60);
             Console.WriteLine("--totalTime--{0}", totalTimeLabel.Content);
         }
         private void MediaElement_MediaEnded(object sender, RoutedEventArgs e)
         {
             Console.WriteLine("--totalTime--{0}", mediaElement.NaturalDuration.TimeSpan.TotalSeconds);
             mediaElement.Stop();
-            // Setting Value raises Slider_ValueChanged, which seeks and shows pauseBtn. The two
-            // lines after it must come last so playBtn ends up visible.
+            playStatus = false;
+            // Setting Value raises Slider_ValueChanged, which seeks to the start.
             sliderPosition.Value = 0;
             playBtn.Visibility = Visibility.Visible;
             pauseBtn.Visibility = Visibility.Hidden;
@@ -126,11 +126,12 @@ namespace DRABEVIK
 
         private void Timer_tick(object sender, EventArgs e)
         {
-            // This Value change also raises Slider_ValueChanged, so every tick writes the position
-            // back to mediaElement and shows pauseBtn.
+            // The handler is off while the tick moves the slider, so only a user's move seeks.
+            sliderPosition.ValueChanged -= Slider_ValueChanged;
             sliderPosition.Value = mediaElement.Position.TotalSeconds;
+            sliderPosition.ValueChanged += Slider_ValueChanged;
             timeCount = mediaElement.Position.TotalSeconds;
-            propessLabel.Content = string.Format("{0:00}:{1:00}:{2:00}", (int)timeCount / 3600, (int)timeCount / 60 < 60 ? (int)timeCount / 60 : (int)timeCount / 60 % 60, (timeCount % 60));
+            propessLabel.Content = string.Format("{0:00}:{1:00}:{2:00}", (int)timeCount / 3600, (int)timeCount / 60 < 60 ? (int)timeCount / 60 : (int)timeCount / 60 % 60, (int)timeCount % 60);
         }
 
         private void PlayBtn_Click(object sender, RoutedEventArgs e)
@@ -160,8 +161,8 @@ namespace DRABEVIK
         private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             mediaElement.Position = TimeSpan.FromSeconds(sliderPosition.Value);
-            this.playBtn.Visibility = Visibility.Hidden;
-            this.pauseBtn.Visibility = Visibility.Visible;
+            this.playBtn.Visibility = playStatus ? Visibility.Hidden : Visibility.Visible;
+            this.pauseBtn.Visibility = playStatus ? Visibility.Visible : Visibility.Hidden;
         }
 
         /// <summary>
@@ -177,6 +178,11 @@ namespace DRABEVIK
             Console.WriteLine("--recogFile---{0}-----", recogFile.Length);
             if (recogFile.Length==0)
             {
+                this.loadingLabel.Dispatcher.Invoke(new Action(() =>
+                {
+                    loadingLabel.Visibility = Visibility.Hidden;
+                }));
+                showThread.Abort();
                 return;
             }
             // Runs up to i == Length so the completion branch is reached. While a result waits to
@@ -185,13 +191,13 @@ namespace DRABEVIK
             {
                 if (canRecognition == false)
                 {
-                    // Reached after the last result is shown. The i++ keeps j < i, and endStatus
-                    // makes ShowRichTextBox exit instead of appending.
+                    // Reached after the last result is shown. The i++ keeps j < i, and endStatus,
+                    // set before canRecognition, makes ShowRichTextBox exit instead of appending.
                     if (i == recogFile.Length)
                     {
                         i++;
-                        canRecognition = true;
                         endStatus = true;
+                        canRecognition = true;
                         // This runs on a worker thread, so the label is only touched through its
                         // Dispatcher.
                         this.loadingLabel.Dispatcher.Invoke(new Action(() =>
@@ -204,13 +210,12 @@ namespace DRABEVIK
                         return;
                     }
                     // Names are zero-padded to three digits: i = 7 gives audio007.wav, i = 42
-                    // gives audio042.wav, i = 123 gives audio123.wav. The padded forms apply only
-                    // while i - j <= 1.
-                    if (i < 10 && (i - j) <= 1)
+                    // gives audio042.wav, i = 123 gives audio123.wav.
+                    if (i < 10)
                     {
                         BaiduParam.APIRecord = FilePath.TempPath + "\\audio00" + i + ".wav";
                     }
-                    else if (i < 100 && (i - j) <= 1)
+                    else if (i < 100)
                     {
                         BaiduParam.APIRecord = FilePath.TempPath + "\\audio0" + i + ".wav";
                     }
@@ -413,7 +418,7 @@ namespace DRABEVIK
                 // throws. TextWindow reads names containing CN with Encoding.Default.
                 fileName = fileName.Substring(fileName.Length - 2);
                 TextFilePath = FilePath.TextPath + "\\" + DateTime.Now.ToString("yyyyMMddHHmmss") + fileName + ".txt";
-                using (FileStream fs = new FileStream(TextFilePath, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream fs = new FileStream(TextFilePath, FileMode.Create, FileAccess.Write))
                 {
                     // System ANSI code page, the encoding TextWindow uses for CN files.
                     byte[] bytecontent = Encoding.Default.GetBytes(str);

@@ -101,7 +101,7 @@ namespace DRABEVIK
             {
                 StringBuilder builder = new StringBuilder();
                 builder.Append("&");
-                builder.AppendFormat("text={0}", otext);
+                builder.AppendFormat("text={0}", Uri.EscapeDataString(otext));
                 byte[] data = Encoding.UTF8.GetBytes(builder.ToString());
                 // ContentLength is the UTF-8 byte count, which is larger than the character count
                 // for Chinese text.
@@ -134,8 +134,19 @@ namespace DRABEVIK
             {
                 rsp = reader.ReadToEnd();
             }
-            JObject tranRes = (JObject)JsonConvert.DeserializeObject(rsp);
-            rtext = tranRes["Msg"].ToString();
+            try
+            {
+                JObject tranRes = (JObject)JsonConvert.DeserializeObject(rsp);
+                rtext = tranRes["Msg"].ToString();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("{0}", ex.Message);
+                // An answer without Msg replaces the shown text, as a failed response does.
+                textstr = "Translation error！";
+                ShowResult();
+                return;
+            }
             Console.WriteLine(">>>{0}", rtext);
             // Results join in request order, since the chunks are sent one at a time on the same
             // thread.
