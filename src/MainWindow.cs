@@ -163,7 +163,7 @@ namespace DRABEVIK
                 selectStatus = false;
                 Audiodeal.CopyFile(filePath);
                 string url = FilePath.TempPath+ "\\tempt.mp3";
-                Audiodeal.ConvertVideo(url);
+                Audiodeal.ConvertAudio(url);
             }
         }
 
@@ -186,7 +186,7 @@ namespace DRABEVIK
             ComboBoxItem cl = (ComboBoxItem)comboBox1.SelectedItem;
             string s = cl.Tag.ToString();
             InitialLanguage.Dev_pid = s;
-            InitialLanguage.RegnitionLanguage = cl.Content.ToString();
+            InitialLanguage.RecognitionLanguage = cl.Content.ToString();
             // Tag becomes Dev_pid, and GoogleTrans, the translation source language, follows from
             // it. A tag outside these four keeps the previous GoogleTrans.
             if (s == "1537")
@@ -205,7 +205,7 @@ namespace DRABEVIK
             {
                 InitialLanguage.GoogleTrans = "cmn-Hans-CN";
             }
-            Console.WriteLine(">>>{0},{1},{2}\n", InitialLanguage.Dev_pid, InitialLanguage.RegnitionLanguage, InitialLanguage.GoogleTrans);
+            Console.WriteLine(">>>{0},{1},{2}\n", InitialLanguage.Dev_pid, InitialLanguage.RecognitionLanguage, InitialLanguage.GoogleTrans);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

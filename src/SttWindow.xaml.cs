@@ -131,7 +131,7 @@ namespace DRABEVIK
             sliderPosition.Value = mediaElement.Position.TotalSeconds;
             sliderPosition.ValueChanged += Slider_ValueChanged;
             timeCount = mediaElement.Position.TotalSeconds;
-            propessLabel.Content = string.Format("{0:00}:{1:00}:{2:00}", (int)timeCount / 3600, (int)timeCount / 60 < 60 ? (int)timeCount / 60 : (int)timeCount / 60 % 60, (int)timeCount % 60);
+            progressLabel.Content = string.Format("{0:00}:{1:00}:{2:00}", (int)timeCount / 3600, (int)timeCount / 60 < 60 ? (int)timeCount / 60 : (int)timeCount / 60 % 60, (int)timeCount % 60);
         }
 
         private void PlayBtn_Click(object sender, RoutedEventArgs e)
@@ -292,11 +292,11 @@ namespace DRABEVIK
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             //ComboBoxItem 标签名 通过属性获取值
-            ComboBoxItem iteam = (ComboBoxItem)this.comBoBox.SelectedItem;
+            ComboBoxItem item = (ComboBoxItem)this.comBoBox.SelectedItem;
             // Each item carries the language code in Tag and its display name in Content. An item
             // without a Tag throws here.
-            string lanValue = iteam.Tag.ToString();
-            string lanName = iteam.Content.ToString();
+            string lanValue = item.Tag.ToString();
+            string lanName = item.Content.ToString();
             TransLanguage.TraLanguage = lanValue;
             TransLanguage.TraLanguageName = lanName;
             Console.WriteLine("TraLanguage:{0}---{1}", lanValue, lanName);

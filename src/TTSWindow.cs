@@ -26,7 +26,7 @@ namespace DRABEVIK
         Boolean playStatus = true;
         string postStr = null;
         string ttsResult = null;
-        Thread getRedioTh = null;
+        Thread getSpeechTh = null;
         Uri uri = null;
         //窗口加载时设置状态
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -34,7 +34,7 @@ namespace DRABEVIK
             pauseBtn.Visibility = Visibility.Hidden;
             if (!Directory.Exists(FilePath.SpeechPath))
             {
-                // GetVedio lists this folder, and Directory.GetFiles throws if it is missing.
+                // GetSpeech lists this folder, and Directory.GetFiles throws if it is missing.
                 Directory.CreateDirectory(FilePath.SpeechPath);
             }
         }
@@ -57,9 +57,9 @@ namespace DRABEVIK
                 IsGotAudio();
             }
         }
-        private void FemealBtn_Checked(object sender, RoutedEventArgs e)
+        private void FemaleBtn_Checked(object sender, RoutedEventArgs e)
         {
-            if (femealBtn.IsChecked == true)
+            if (femaleBtn.IsChecked == true)
             {
                 SetSound.Person = "0";
                 IsGotAudio();
@@ -82,7 +82,7 @@ namespace DRABEVIK
             SetSound.Volume = x;
         }
         //获取读音
-        private void GetVedio()
+        private void GetSpeech()
         {
             // This runs on a worker thread, so the player is touched only through its Dispatcher.
             // Playback stops before new audio is requested.
@@ -91,7 +91,7 @@ namespace DRABEVIK
                 mediaElement1.Stop();
                 mediaElement1.Resources = null;
             }));
-            ttsResult=TTS.GetVedio(postStr);
+            ttsResult=TTS.GetSpeech(postStr);
             // A null or empty result leaves the player stopped. Playback also needs at least one
             // file in SpeechPath.
             if (!string.IsNullOrEmpty(ttsResult))
@@ -131,10 +131,10 @@ namespace DRABEVIK
             {
                 return;
             }
-            // Every voice change starts a new synthesis thread. getRedioTh holds only the latest
+            // Every voice change starts a new synthesis thread. getSpeechTh holds only the latest
             // one.
-            getRedioTh = new Thread(new ThreadStart(GetVedio));
-            getRedioTh.Start();
+            getSpeechTh = new Thread(new ThreadStart(GetSpeech));
+            getSpeechTh.Start();
         }
         
         private void PlayBtn_Click(object sender, RoutedEventArgs e)

@@ -75,7 +75,7 @@ namespace DRABEVIK.Tests
 
             Assert.True(AudioData.GetAudioInfo(input));
             Audiodeal.CopyFile(input);
-            Audiodeal.ConvertVideo(Path.Combine(FilePath.TempPath, "tempt.mp3"));
+            Audiodeal.ConvertAudio(Path.Combine(FilePath.TempPath, "tempt.mp3"));
             Audiodeal.CutFile();
 
             string[] segments = Directory.GetFiles(FilePath.TempPath, "audio*").OrderBy(f => f).ToArray();
@@ -100,7 +100,7 @@ namespace DRABEVIK.Tests
             Assert.True(AudioData.GetAudioInfo(pcm));
             Audiodeal.CopyFile(pcm);
             string mp3 = Path.Combine(FilePath.TempPath, "tempt.mp3");
-            Audiodeal.ConvertVideo(mp3);
+            Audiodeal.ConvertAudio(mp3);
             Assert.True(AudioData.GetAudioInfo(mp3));
         }
 
@@ -109,7 +109,7 @@ namespace DRABEVIK.Tests
         {
             BaiduParam.APIAccessToken = Token.GetStrAccess();
 
-            string path = TTS.GetVedio("你好，世界");
+            string path = TTS.GetSpeech("你好，世界");
 
             Assert.NotNull(path);
             Assert.StartsWith(FilePath.SpeechPath, path);
@@ -142,7 +142,7 @@ namespace DRABEVIK.Tests
             BaiduParam.APIAccessToken = "bad-token";
             BaiduParam.APIRecord = Spoken("short.wav");
             Assert.Equal(Failed, Stt.GetStrText());
-            Assert.Null(TTS.GetVedio("你好"));
+            Assert.Null(TTS.GetSpeech("你好"));
         }
     }
 }

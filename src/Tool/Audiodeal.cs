@@ -24,7 +24,7 @@ namespace DRABEVIK.Tool
         /// <summary>
         /// 把复制的音频转码为 url
         /// </summary>
-        public static void ConvertVideo(string url)
+        public static void ConvertAudio(string url)
         {
             string copy = Directory.GetFiles(FilePath.TempPath, "temp.*")[0];
             Ffmpeg("-y " + Input(copy) + " \"" + url + "\"");

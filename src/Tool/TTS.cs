@@ -11,7 +11,7 @@ namespace DRABEVIK.Tool
         /// <summary>
         /// 合成 text，语音存为 SpeechPath 下新的 mp3 并返回其绝对路径，失败返回 null
         /// </summary>
-        public static string GetVedio(string text)
+        public static string GetSpeech(string text)
         {
             string body = "tex=" + Uri.EscapeDataString(text) + "&tok=" + BaiduParam.APIAccessToken + "&cuid=" + Environment.MachineName
                 + "&ctp=1&lan=zh&per=" + SetSound.Person + "&vol=" + SetSound.Volume;
