@@ -20,12 +20,12 @@ namespace DRABEVIK
     /// </summary>
     public partial class ListWindow : Window
     {
+        public ObservableCollection<ModelFile> CollectionModelFile = new ObservableCollection<ModelFile>();
         /// <summary>
         /// Row source for ListView; Window_Loaded makes it the DataContext and Delete_Click removes
         /// rows from it.
         /// </summary>
-        public ObservableCollection<ModelFile> CollectionModelFile = new ObservableCollection<ModelFile>();
-        public ObservableCollection<FileList> usersss = new ObservableCollection<FileList>();
+        public ObservableCollection<FileList> textFiles = new ObservableCollection<FileList>();
 
         private MainWindow backWindow;
 
@@ -47,26 +47,26 @@ namespace DRABEVIK
             {
                 Directory.CreateDirectory(FilePath.TextPath);
             }
-            string[] Voicefilepath = System.IO.Directory.GetFiles(FilePath.TextPath);
-            if (Voicefilepath.Length > 0)
+            string[] textFilePaths = System.IO.Directory.GetFiles(FilePath.TextPath);
+            if (textFilePaths.Length > 0)
             {
-                for (int n = 0; n < Voicefilepath.Length; n++)
+                for (int n = 0; n < textFilePaths.Length; n++)
                 {
                     FileList filelist = new FileList();
                     // GetFiles returns full paths, so the name starts one past the last backslash.
                     // For C:\t\a.txt the last backslash is at 4, so the name starts at 5 and is
                     // a.txt.
-                    int EndNameIndex = Voicefilepath[n].LastIndexOf("\\") + 1;
-                    filelist.FileName = Voicefilepath[n].Substring(EndNameIndex, Voicefilepath[n].Length - EndNameIndex);
-                    FileInfo fileInfo = new FileInfo(Voicefilepath[n]);
+                    int EndNameIndex = textFilePaths[n].LastIndexOf("\\") + 1;
+                    filelist.FileName = textFilePaths[n].Substring(EndNameIndex, textFilePaths[n].Length - EndNameIndex);
+                    FileInfo fileInfo = new FileInfo(textFilePaths[n]);
                     filelist.dateStr = fileInfo.LastWriteTime.ToString("yyyy-MM-dd");
                     filelist.RecordTime = fileInfo.LastWriteTime.ToString("MM d,yyyy HH:mm:ss");
-                    if (Voicefilepath[n].EndsWith(".txt", StringComparison.CurrentCultureIgnoreCase))
+                    if (textFilePaths[n].EndsWith(".txt", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        usersss.Add(filelist);
+                        textFiles.Add(filelist);
                     }
                 }
-                this.DataContext = usersss;
+                this.DataContext = textFiles;
             }
         }
 
@@ -83,7 +83,7 @@ namespace DRABEVIK
                 {
                     File.Delete(filepath);
                 }
-                usersss.Remove(fileList);
+                textFiles.Remove(fileList);
                 ListView.Items.Refresh();
             }
         }
@@ -133,7 +133,7 @@ namespace DRABEVIK
             }
         }
 
-        private void listViewTask_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void ListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // SelectedItem is null when the double-click lands outside a row.
             FileList fileList = ListView.SelectedItem as FileList;

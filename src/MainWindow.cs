@@ -24,9 +24,9 @@ namespace DRABEVIK
         {
             InitializeComponent();
            
-            // UriKind.Absolute needs FilePath.FilePath1 to be an absolute path, or the Uri
+            // UriKind.Absolute needs FilePath.AudioPath to be an absolute path, or the Uri
             // constructor throws.
-            mediaElement.Source = new Uri(FilePath.FilePath1, UriKind.Absolute);
+            mediaElement.Source = new Uri(FilePath.AudioPath, UriKind.Absolute);
             Console.WriteLine("Source = {0}", mediaElement.Source);
             //获取ffmpeg文件路径
             string filePath = string.Empty;
@@ -148,7 +148,7 @@ namespace DRABEVIK
                         MessageBox.Show("Please select the recorder file!");
                         return;
                     }
-                    FilePath.FilePath1 = filePath;
+                    FilePath.AudioPath = filePath;
                     // RunWorkerAsync throws if the previous conversion is still running.
                     backworker.RunWorkerAsync();
                 }

@@ -35,9 +35,9 @@ namespace DRABEVIK
         //true为可切段识别，false为待转写结果完成
         volatile bool canRecognition = false;
         //recogFile索引，识别文件索引
-        volatile int i = 0;
+        volatile int segmentIndex = 0;
         //切段文件以及RichTextBox显示是否显示到同一段文件
-        volatile int j = 0;
+        volatile int shownCount = 0;
         /// <summary>
         /// Set by PostFile once every segment is handled. ShowRichTextBox takes it as the signal to
         /// stop without appending.
@@ -54,7 +54,7 @@ namespace DRABEVIK
             backWindow = mainWindow;
             // With LoadedBehavior Manual, playback only starts through explicit Play calls such as
             // this one.
-            mediaElement.Source = new Uri(FilePath.FilePath1, UriKind.Absolute);
+            mediaElement.Source = new Uri(FilePath.AudioPath, UriKind.Absolute);
             mediaElement.Play();
             Console.WriteLine("---start play");
         }
@@ -185,17 +185,18 @@ namespace DRABEVIK
                 showThread.Abort();
                 return;
             }
-            // Runs up to i == Length so the completion branch is reached. While a result waits to
-            // be shown, it spins without sleeping.
-            while (i <= recogFile.Length)
+            // Runs up to segmentIndex == Length so the completion branch is reached. While a result
+            // waits to be shown, it spins without sleeping.
+            while (segmentIndex <= recogFile.Length)
             {
                 if (canRecognition == false)
                 {
-                    // Reached after the last result is shown. The i++ keeps j < i, and endStatus,
-                    // set before canRecognition, makes ShowRichTextBox exit instead of appending.
-                    if (i == recogFile.Length)
+                    // Reached after the last result is shown. The segmentIndex++ keeps shownCount below
+                    // segmentIndex, and endStatus, set before canRecognition, makes ShowRichTextBox exit
+                    // instead of appending.
+                    if (segmentIndex == recogFile.Length)
                     {
-                        i++;
+                        segmentIndex++;
                         endStatus = true;
                         canRecognition = true;
                         // This runs on a worker thread, so the label is only touched through its
@@ -209,22 +210,22 @@ namespace DRABEVIK
                         postThread = null;
                         return;
                     }
-                    // Names are zero-padded to three digits: i = 7 gives audio007.wav, i = 42
-                    // gives audio042.wav, i = 123 gives audio123.wav.
-                    if (i < 10)
+                    // Names are zero-padded to three digits: segmentIndex 7 gives audio007.wav, 42 gives
+                    // audio042.wav, 123 gives audio123.wav.
+                    if (segmentIndex < 10)
                     {
-                        BaiduParam.APIRecord = FilePath.TempPath + "\\audio00" + i + ".wav";
+                        BaiduParam.APIRecord = FilePath.TempPath + "\\audio00" + segmentIndex + ".wav";
                     }
-                    else if (i < 100)
+                    else if (segmentIndex < 100)
                     {
-                        BaiduParam.APIRecord = FilePath.TempPath + "\\audio0" + i + ".wav";
+                        BaiduParam.APIRecord = FilePath.TempPath + "\\audio0" + segmentIndex + ".wav";
                     }
                     else
                     {
-                        BaiduParam.APIRecord = FilePath.TempPath + "\\audio" + i + ".wav";
+                        BaiduParam.APIRecord = FilePath.TempPath + "\\audio" + segmentIndex + ".wav";
                     }
                     // Incremented before the request, so a failed segment is not retried.
-                    i++;
+                    segmentIndex++;
                     reconStr = Stt.GetStrText();
                     // On the error text, canRecognition stays false: nothing is shown and the next
                     // segment is sent.
@@ -251,7 +252,7 @@ namespace DRABEVIK
             {
                 if (canRecognition)
                 {
-                    if (j < i)
+                    if (shownCount < segmentIndex)
                     {
                         if (endStatus == true)
                         {
@@ -281,7 +282,7 @@ namespace DRABEVIK
                         }));
                         // reconStr was already read on the UI thread, so releasing PostFile here
                         // cannot overwrite a result before it is shown.
-                        j++;
+                        shownCount++;
                         canRecognition = false;
                     }
                 }
@@ -323,8 +324,8 @@ namespace DRABEVIK
                 this.loadingLabel.Visibility = Visibility.Visible;
                 FlowDocument flowDocument = this.richTextBox1.Document;
                 flowDocument.Blocks.Clear();
-                i = 0;
-                j = 0;
+                segmentIndex = 0;
+                shownCount = 0;
                 canRecognition = false;
                 postThread = new Thread(PostFile);
                 showThread = new Thread(ShowRichTextBox);

@@ -39,14 +39,14 @@ namespace DRABEVIK
             }
         }
         //切换播放人员
-        private void RadioButton_Checked(object sender, RoutedEventArgs e)
+        private void ManBtn_Checked(object sender, RoutedEventArgs e)
         {
             // Each voice sets its own SetSound.Person code and re-synthesises the current text at
             // once.
             if (ManBtn.IsChecked == true)
             {
                 SetSound.Person = "1";
-                IsGotAudio();
+                StartSynthesis();
             }
         }
         private void DuBtn_Checked(object sender, RoutedEventArgs e)
@@ -54,7 +54,7 @@ namespace DRABEVIK
             if (DuBtn.IsChecked == true)
             {
                 SetSound.Person = "4";
-                IsGotAudio();
+                StartSynthesis();
             }
         }
         private void FemaleBtn_Checked(object sender, RoutedEventArgs e)
@@ -62,7 +62,7 @@ namespace DRABEVIK
             if (femaleBtn.IsChecked == true)
             {
                 SetSound.Person = "0";
-                IsGotAudio();
+                StartSynthesis();
             }
         }
         private void XiaoBtn_Checked(object sender, RoutedEventArgs e)
@@ -70,7 +70,7 @@ namespace DRABEVIK
             if (xiaoBtn.IsChecked == true)
             {
                 SetSound.Person = "3";
-                IsGotAudio();
+                StartSynthesis();
             }
         }
         //控制声音大小
@@ -78,7 +78,7 @@ namespace DRABEVIK
         {
             // The slider runs from -5 to 10, so Volume runs from 0 to 15. Convert.ToInt16 rounds
             // half to even, so 2.5 gives 2 and Volume 7.
-            int x = Convert.ToInt16(sliderPosition.Value)+5;
+            int x = Convert.ToInt16(sliderVolume.Value)+5;
             SetSound.Volume = x;
         }
         //获取读音
@@ -119,7 +119,7 @@ namespace DRABEVIK
             Console.WriteLine("{0}", mediaElement1.NaturalDuration.TimeSpan.TotalSeconds);
         }
         //录入文本并且播放
-        private void IsGotAudio()
+        private void StartSynthesis()
         {
             
             TextRange textRange = new TextRange(richTextBox1.Document.ContentStart, richTextBox1.Document.ContentEnd);

@@ -13,14 +13,14 @@ namespace DRABEVIK
     /// </summary>
     public partial class TextWindow : Window
     {
-        private ListWindow backWindows;
+        private ListWindow backWindow;
         /// <summary>
         /// path is a bare file name inside FilePath.TextPath, as listed by ListWindow.
         /// </summary>
-        public TextWindow(ListWindow backWindows, string path)
+        public TextWindow(ListWindow backWindow, string path)
         {
             InitializeComponent();
-            this.backWindows = backWindows;
+            this.backWindow = backWindow;
             FileName.Content = path;
             string sttResult = string.Empty;
             // Names containing CN are read in the system ANSI code page, the encoding
@@ -67,7 +67,7 @@ namespace DRABEVIK
         private void BackBtn_Click(object sender, RoutedEventArgs e)
         {
             // Shows the ListWindow that was hidden when this window opened.
-            backWindows.Visibility = Visibility.Visible;
+            backWindow.Visibility = Visibility.Visible;
             this.Close();
         }
     }

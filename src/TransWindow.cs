@@ -62,7 +62,7 @@ namespace DRABEVIK
         {
             // Splits str into 180-character chunks and translates them one after another on the
             // worker thread.
-            string str_sbj;
+            string chunk;
             int x = 0;
             if(str.Length <= 180)
             {
@@ -77,13 +77,13 @@ namespace DRABEVIK
             // last chunk is a full 180.
             for (; x < m - 1; x++)
             {
-                str_sbj = str.Substring(x * 180, 180);
-                otext = str_sbj;
+                chunk = str.Substring(x * 180, 180);
+                otext = chunk;
                 GetTransResult();
             }
             //最后一段部分
-            str_sbj = str.Substring(x * 180, str.Length - x * 180);
-            otext = str_sbj;
+            chunk = str.Substring(x * 180, str.Length - x * 180);
+            otext = chunk;
             GetTransResult();
         }
 
@@ -228,11 +228,11 @@ namespace DRABEVIK
             string lang = TransLanguage.TraLanguage;
             // The last two characters of the target language code go into the file name.
             lang = lang.Substring(lang.Length - 2);
-            string testStr = FilePath.TextPath+"\\TransLate"+DateTime.Now.ToString("yyyyMMddHHmmss")+lang+".txt";
+            string textFilePath = FilePath.TextPath+"\\TransLate"+DateTime.Now.ToString("yyyyMMddHHmmss")+lang+".txt";
             //汉字文件存为TXT文本
             if (lang.Contains("CN"))
             {
-                using (StreamWriter sw = new StreamWriter(testStr, true, Encoding.UTF8))
+                using (StreamWriter sw = new StreamWriter(textFilePath, true, Encoding.UTF8))
                 {
                     sw.WriteLine(str);
                     sw.Close();
@@ -240,7 +240,7 @@ namespace DRABEVIK
             }
             else
             {
-                using (StreamWriter sw = new StreamWriter(testStr))
+                using (StreamWriter sw = new StreamWriter(textFilePath))
                 {
                     sw.WriteLine(str);
                     sw.Close();

@@ -24,7 +24,7 @@ namespace DRABEVIK.Param
         /// <summary>
         /// 当前处理的音频，须为绝对路径
         /// </summary>
-        public static string FilePath1 = Path.Combine(TempPath, "tempt.mp3");
+        public static string AudioPath = Path.Combine(TempPath, "tempt.mp3");
         /// <summary>
         /// ffmpeg 程序路径，由 MainWindow 设置
         /// </summary>
