@@ -29,16 +29,14 @@ namespace DRABEVIK
             mediaElement.Source = new Uri(FilePath.AudioPath, UriKind.Absolute);
             Console.WriteLine("Source = {0}", mediaElement.Source);
             //获取ffmpeg文件路径
-            string filePath = string.Empty;
             if (FilePath.Is64Bit())
             {
-                filePath = FilePath.binPath + "\\ffmpeg\\64\\ffmpeg.exe";
+                FilePath.FfmpegPath = FilePath.binPath + "\\ffmpeg\\64\\ffmpeg.exe";
             }
             else
             {
-                filePath = FilePath.binPath + "\\ffmpeg\\32\\ffmpeg.exe";
+                FilePath.FfmpegPath = FilePath.binPath + "\\ffmpeg\\32\\ffmpeg.exe";
             }
-            FilePath.FfmpegPath = filePath;
             //获取Token
             string[] strarr = null;
             if (!File.Exists("token.dat"))
@@ -52,7 +50,7 @@ namespace DRABEVIK
                 // token.dat holds the token on its first line and its expiry in seconds on its
                 // second, compared with Audiodeal.CurrentTimeToSecond(). An expired token is
                 // fetched again. The relative path resolves against the current working directory.
-                if (Convert.ToInt32(strarr[1]) > Tool.Audiodeal.CurrentTimeToSecond())
+                if (Convert.ToInt32(strarr[1]) > Audiodeal.CurrentTimeToSecond())
                 {
                     accessToken = strarr[0];
                 }

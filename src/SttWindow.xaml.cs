@@ -84,7 +84,6 @@ namespace DRABEVIK
                 showThread = new Thread(ShowRichTextBox);
                 postThread.Start();
                 showThread.Start();
-                loadingLabel.Visibility = Visibility.Visible;
                 playBtn.Content = "暂停";
                 playStatus = true;
                 this.playBtn.Visibility = Visibility.Hidden;
@@ -306,7 +305,6 @@ namespace DRABEVIK
         private void TransBtn_Click(object sender, RoutedEventArgs e)
         {
             TextRange tr = new TextRange(richTextBox1.Document.ContentStart, richTextBox1.Document.ContentEnd);
-            string content = tr.Text.Replace("\n", "").Replace("\r", "").Replace(" ", "").Replace("\t", "");
             this.Visibility = Visibility.Hidden;
             // TransWindow receives this window so it can return to it; the text keeps its line
             // breaks.
@@ -379,8 +377,7 @@ namespace DRABEVIK
         private void SaveBtn_Click(object sender, RoutedEventArgs e)
         {
             TextRange focusTextRange = new TextRange(this.richTextBox1.Document.ContentStart, this.richTextBox1.Document.ContentEnd);
-            string value = focusTextRange.Text;
-            string str = value.Trim();
+            string str = focusTextRange.Text.Trim();
             // Whitespace-only text is not saved.
             if (string.IsNullOrEmpty(str))
             {
@@ -389,24 +386,12 @@ namespace DRABEVIK
             else
             {
                 str = "    " + str;
-                string[] filePath = System.IO.Directory.GetFiles(FilePath.TempPath);
-                string path = string.Empty;
+                string[] tempFiles = System.IO.Directory.GetFiles(FilePath.TempPath);
                 // Needs at least one file in TempPath. With none, nothing is saved and no message
                 // is shown.
-                if (filePath.Length==0)
+                if (tempFiles.Length==0)
                 {
                     return;
-                }
-                path = filePath[0];
-                string content = string.Empty;
-                using (MemoryStream stream = new MemoryStream())
-                {
-                    // 将TextRange对应的内容以指定的数据格式存入MemoryStream
-                    focusTextRange.Save(stream, DataFormats.Text);
-                    stream.Seek(0, SeekOrigin.Begin);
-                    // 从MemoryStream中读取数据
-                    StreamReader reader = new StreamReader(stream);
-                    content = reader.ReadToEnd();
                 }
                 if (!Directory.Exists(FilePath.TextPath))
                 {

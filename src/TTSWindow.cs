@@ -23,7 +23,7 @@ namespace DRABEVIK
             backWindow = mainWindow;
         }
         //播放开关
-        Boolean playStatus = true;
+        bool playStatus = true;
         string postStr = null;
         string ttsResult = null;
         Thread getSpeechTh = null;
@@ -78,8 +78,7 @@ namespace DRABEVIK
         {
             // The slider runs from -5 to 10, so Volume runs from 0 to 15. Convert.ToInt16 rounds
             // half to even, so 2.5 gives 2 and Volume 7.
-            int x = Convert.ToInt16(sliderVolume.Value)+5;
-            SetSound.Volume = x;
+            SetSound.Volume = Convert.ToInt16(sliderVolume.Value)+5;
         }
         //获取读音
         private void GetSpeech()

@@ -35,10 +35,8 @@ namespace DRABEVIK
             }
             else
             {
-                string texpath = FilePath.TextPath + "\\" + path;
-                sttResult = File.ReadAllText(texpath);
+                sttResult = File.ReadAllText(FilePath.TextPath + "\\" + path);
             }
-            richTextBox.Document = new FlowDocument(new Paragraph(new Run(sttResult)));
             FlowDocument document = new FlowDocument();
             Paragraph paragraph = new Paragraph();
             Run run = new Run(sttResult);

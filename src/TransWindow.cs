@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Net;
 using System.Threading;
 using System.IO;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DRABEVIK.Param;
@@ -62,7 +61,6 @@ namespace DRABEVIK
         {
             // Splits str into 180-character chunks and translates them one after another on the
             // worker thread.
-            string chunk;
             int x = 0;
             if(str.Length <= 180)
             {
@@ -77,13 +75,11 @@ namespace DRABEVIK
             // last chunk is a full 180.
             for (; x < m - 1; x++)
             {
-                chunk = str.Substring(x * 180, 180);
-                otext = chunk;
+                otext = str.Substring(x * 180, 180);
                 GetTransResult();
             }
             //最后一段部分
-            chunk = str.Substring(x * 180, str.Length - x * 180);
-            otext = chunk;
+            otext = str.Substring(x * 180, str.Length - x * 180);
             GetTransResult();
         }
 
@@ -91,7 +87,7 @@ namespace DRABEVIK
         private void GetTransResult()
         {
             string rsp = string.Empty;
-            string api = "http://translate.example/Translate/Handler.ashx?action=getTransRes&sign=YOUR_SIGN&time=1514425625&slang="+Param.InitialLanguage.GoogleTrans+"&alang="+Param.TransLanguage.TraLanguage;
+            string api = "http://translate.example/Translate/Handler.ashx?action=getTransRes&sign=YOUR_SIGN&time=1514425625&slang="+InitialLanguage.GoogleTrans+"&alang="+TransLanguage.TraLanguage;
             Console.WriteLine("{0}",api);
             HttpWebRequest request = WebRequest.Create(api) as HttpWebRequest;
             request.Method = "POST";
